@@ -40,9 +40,10 @@ namespace UnityEngine
 		internal static Texture2D s_Screen;	// what the camera drew last
 		Color[] m_Pixels;
 
-		public Texture2D (int width, int height) { this.width = width; this.height = height; m_Pixels = new Color [width * height]; }
+		public Texture2D (int width, int height) { Resize (width, height); }
 		public Texture2D (int width, int height, TextureFormat format, bool mipmap) : this (width, height) {}
 
+		void Resize (int w, int h) { width = w; height = h; m_Pixels = new Color [w * h]; }
 		public Color GetPixel (int x, int y) => m_Pixels[y * width + x];
 		public void SetPixel (int x, int y, Color color) => m_Pixels[y * width + x] = color;
 		public void Apply () {}
@@ -58,9 +59,7 @@ namespace UnityEngine
 		public bool LoadImage (byte[] data)
 		{
 			Png png = Png.Open (data);
-			width = png.Width;
-			height = png.Height;
-			m_Pixels = new Color [width * height];
+			Resize (png.Width, png.Height);
 			for (int y = 0; y < height; y++)
 				for (int x = 0; x < width; x++)
 				{
