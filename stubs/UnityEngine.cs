@@ -179,13 +179,14 @@ namespace UnityEngine
 			Camera.main = null;
 		}
 
-		// Runs one frame; returns whether any coroutine ran in it.
-		public static bool Frame ()
+		// Runs one frame with fixedSteps fixed updates; returns whether any coroutine ran in it.
+		public static bool Frame (int fixedSteps = 1)
 		{
 			s_Ran = false;
 			Send (s_Components.GetRange (s_Started, s_Components.Count - s_Started), "Start");
 			s_Started = s_Components.Count;
-			Send (s_Components, "FixedUpdate");
+			for (int i = 0; i < fixedSteps; i++)
+				Send (s_Components, "FixedUpdate");
 			Send (s_Components, "Update");
 			Camera.main?.Draw ();
 			Send (s_Components, "OnGUI");

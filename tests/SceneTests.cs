@@ -17,9 +17,9 @@ public class SceneTests
 
 		for (int i = 0; i < 10; i++)
 			Scene.Frame ();
-		// A frame turns 1.5°/s × 1/60 s about x, 3° about y and 2° about z: about 3.606° in all.
-		double step = Math.Sqrt (Math.Pow (1.5 / 60, 2) + 3 * 3 + 2 * 2);
-		Assert.Equal (10 * step, 2 * Math.Acos (spinner.transform.rotation.w) * 180 / Math.PI, 0.05);
+		// A frame turns 1.5°, 3° and 2° a second about x, y and z for 1/60 s: about 0.065° in all.
+		double step = Math.Sqrt (1.5 * 1.5 + 3 * 3 + 2 * 2) / 60;
+		Assert.Equal (10 * step, 2 * Math.Acos (spinner.transform.rotation.w) * 180 / Math.PI, 0.01);
 	}
 
 	// Sets up Script1 as the start does, in a new working directory.
@@ -40,11 +40,13 @@ public class SceneTests
 		HashSet<(int, int)> sampled = new HashSet<(int, int)> ();
 		for (int pass = 0; pass < 256; pass++)
 		{
-			Scene.Frame ();
+			Scene.Frame (2);
 			Vector3 offset = preprocessor.GetVector ("g_Offset");
 			sampled.Add (((int)MathF.Floor (offset.x * 16 + 8), (int)MathF.Floor (offset.y * 16 + 8)));
 		}
 		Assert.True (sampled.SetEquals (Enumerable.Range (0, 256).Select (i => (i % 16, i / 16))));
+		// With two fixed updates a frame, the export still waits for the last pass's readback.
+		Assert.Empty (Directory.GetFiles ("_output"));
 	}
 
 	[Fact]

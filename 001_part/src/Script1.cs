@@ -100,11 +100,11 @@ public class Script1 : MonoBehaviour
 		
 	void FixedUpdate ()
 	{
-		// Export starts only once g_RunMode is 0, so the ChannelReorder material is never swapped
-		// in mid-run.
+		// Export starts only once g_RunMode is 0 and the last pass is read back, so the
+		// ChannelReorder material is never swapped in mid-run.
 		if (g_RunMode>0 && Busy==false)
 			StartCoroutine (OnFrameRender ());
-		else if (Export_Now==true)
+		else if (Export_Now==true && Busy==false)
 		{
 			Export_Now=false;
 			

@@ -11,7 +11,7 @@ public class Rotation1 : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
-        // Only x scales with deltaTime; y and z turn fixed degrees each frame.
-        transform.Rotate(1.5f * Time.deltaTime, 3, 2);
+        // Turns 1.5, 3 and 2 degrees a second about x, y and z.
+        transform.Rotate(1.5f * Time.deltaTime, 3 * Time.deltaTime, 2 * Time.deltaTime);
     }
 }
