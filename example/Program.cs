@@ -4,7 +4,7 @@ using System.Linq;
 using UnityEngine;
 
 // The start: builds the scene and runs its frames until one runs no coroutine.
-// Usage: relief.png [Name=value ...], each Name a public field of Script1.
+// Usage: relief.png [Name=value ...], each Name a public field of RelaxedConeBaker.
 public static class Program
 {
 	public static void Main (string[] args)
@@ -19,13 +19,13 @@ public static class Program
 
 		GameObject quad = new GameObject ();
 		quad.renderer.material = preprocessor;
-		Script1 bake = quad.AddComponent<Script1> ();
+		RelaxedConeBaker bake = quad.AddComponent<RelaxedConeBaker> ();
 		bake.Preprocessor = preprocessor;
 		bake.ChannelReorder = new Material ();
 		foreach (string arg in args.Skip (1))
 		{
 			string[] pair = arg.Split ('=', 2);
-			var field = typeof (Script1).GetField (pair[0]);
+			var field = typeof (RelaxedConeBaker).GetField (pair[0]);
 			field.SetValue (bake, Convert.ChangeType (pair[1], field.FieldType));
 		}
 

@@ -22,13 +22,13 @@ public class SceneTests
 		Assert.Equal (10 * step, 2 * Math.Acos (spinner.transform.rotation.w) * 180 / Math.PI, 0.01);
 	}
 
-	// Sets up Script1 as the start does, in a new working directory.
+	// Sets up RelaxedConeBaker as the start does, in a new working directory.
 	static void Bake (Material preprocessor)
 	{
 		Directory.SetCurrentDirectory (Directory.CreateTempSubdirectory ().FullName);
 		Scene.New ();
 		new GameObject ().AddComponent<Camera> ();
-		new GameObject ().AddComponent<Script1> ().Preprocessor = preprocessor;
+		new GameObject ().AddComponent<RelaxedConeBaker> ().Preprocessor = preprocessor;
 	}
 
 	[Fact]

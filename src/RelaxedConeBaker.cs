@@ -3,7 +3,7 @@ using System.Collections;
 using System;
 
 [Serializable]
-public class Script1 : MonoBehaviour
+public class RelaxedConeBaker : MonoBehaviour
 {
 	Texture2D 	g_ResultTex;
 	int 		g_ReliefSizeX;
