@@ -154,14 +154,14 @@ public class RelaxedConeBaker : MonoBehaviour
 			float progress1 = 100f*g_SamplingGroupPos/s2;
 			float progress2 = 100f/s2*(g_SamplingGroupX+g_SamplingGroupY*sx)/(sx*sy);
 			
-			Progress = "Progress: "+(progress1+progress2)+"%, ("+(g_SamplingGroupPos+1)+", "+(g_SamplingGroupSize*g_SamplingGroupSize)+")";
+			Progress = "Progress: "+(progress1+progress2)+"%, ("+(g_SamplingGroupPos+1)+", "+s2+")";
 			g_SamplingGroupY++;
 			if (g_SamplingGroupY>=g_ReliefSizeY/g_SamplingGroupSize)
 			{
 				g_SamplingGroupY=0;	
 				
 				g_SamplingGroupPos++;
-				if(g_SamplingGroupPos>=g_SamplingGroupSize*g_SamplingGroupSize)
+				if(g_SamplingGroupPos>=s2)
 				{
 					g_SamplingGroupPos=0;
 					
@@ -186,8 +186,7 @@ public class RelaxedConeBaker : MonoBehaviour
 			// With _export_per_frame 32, snapshots are written after passes 31, 63, ... numbered
 			// 1, 2, ...; zero disables them and avoids a modulo by zero.
 			if (_export_per_frame != 0 && Pass % _export_per_frame == _export_per_frame - 1) {
-				var f = Pass / _export_per_frame + 1;
-				var output = String.Format("{0}/{1}_{2:D07}.png", "_process_" + OuputFile, OuputFile, f);
+				var output = String.Format("{0}/{1}_{2:D07}.png", "_process_" + OuputFile, OuputFile, Pass / _export_per_frame + 1);
 				System.IO.File.WriteAllBytes (output, g_ResultTex.EncodeToPNG ());
 			}
 		}
